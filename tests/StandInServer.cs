@@ -25,7 +25,7 @@ namespace KNmRcescBD.Tests
             Start();
         }
 
-        public void Start()
+        void Start()
         {
             ManualResetEvent listening = new ManualResetEvent(false);
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppServer.exe") + "\" " + Port);
