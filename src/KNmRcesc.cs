@@ -286,8 +286,9 @@ namespace RemoteDataBridge
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel without closing the old one. Every later call, retries
-            // included, goes through the new channel.
+            // Aborts the old channel, so its session is not leaked, and replaces it. Every later
+            // call, retries included, goes through the new channel.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IDataBridgeService>(valueA, valueB).Channel;                        
         }
 
@@ -313,8 +314,8 @@ namespace RemoteDataBridge
             // channel has no server session. Before any login has happened, g_data_in is null and
             // the cast inside ProgramLogin fails, which comes back as a COMException.
             int l_result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            // A result of 1 from the server means the login was refused. The reconnect then stops
-            // here with the server's text, and the caller's call is not retried.
+            // A result of 1 means the login was refused or did not reach the server. The reconnect
+            // then stops here with that text, and the caller's call is not retried.
             if (l_result == 1)
             {
                 throw new COMException(g_Txterror);
@@ -360,19 +361,18 @@ namespace RemoteDataBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Transport failures during login do not throw. They return 0 with the message in
-                // p_txtError, and p_data_out is set to the number 0, not to an array.
-                // InicializaServer treats 0 as success, so a failed re-login there goes on to the
-                // retry.
+                // Transport failures during login do not throw. They return 1, as a refused login
+                // does, with the message in p_txtError, and p_data_out is set to the number 0, not
+                // to an array. InicializaServer then stops with that message instead of retrying.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
