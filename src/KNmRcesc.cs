@@ -9,7 +9,7 @@ namespace RemoteDataBridge
     [ComVisible(true)]
     public interface IKNmRcesc
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);       
         DateTime BuscarFechaServidor();
@@ -35,8 +35,8 @@ namespace RemoteDataBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;       
+        string g_host;
+        string g_port;       
         /// <summary>
         /// This fixed text is shown to COM clients in place of the transport's message when a
         /// connection drops or times out.
@@ -281,15 +281,15 @@ namespace RemoteDataBridge
         #endregion
 
         #region ISetMyconnection
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Aborts the old channel, so its session is not leaked, and replaces it. Every later
             // call, retries included, goes through the new channel.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IDataBridgeService>(valueA, valueB).Channel;                        
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IDataBridgeService>(host, port).Channel;                        
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -308,7 +308,7 @@ namespace RemoteDataBridge
         {
             // This rebuilds the channel from the last address values. Set_Appserver has to have
             // been called once before, or both values are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Logs in again with the request kept from the last ProgramLogin call, because a fresh
             // channel has no server session. Before any login has happened, g_data_in is null and
