@@ -502,8 +502,7 @@ namespace RemoteDataBridge
             try
             {
                 object[] rows = (object[])pDataIN;
-                int l_result = this.com.GenerarRMT(rows);                
-                return l_result;
+                return this.com.GenerarRMT(rows);
             }
             catch (System.ServiceModel.FaultException ex)
             {
